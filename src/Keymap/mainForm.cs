@@ -327,7 +327,7 @@ namespace Keymap
 			}
 			// A zero handle means nothing could be drawn; then no item is added and i does not
 			// advance.
-			if (hBitmap.ToInt32() != 0)
+			if (hBitmap != IntPtr.Zero)
 			{
 				Image img = Image.FromHbitmap(hBitmap) ;
 				Graphics imgGraphics = Graphics.FromImage(img);
@@ -594,7 +594,16 @@ namespace Keymap
 
 		private string kmapRegularMappings(System.Data.OleDb.OleDbDataReader rMappings)
 		{
-			string kmapRegularMappings = "";
+			string kmapRegularMappings = KMapUtils.makeKeyword("others", null);
+			while (rMappings.Read())
+			{
+				// The transliteration gives the font characters, typed by the row's CharType name.
+				string charType = rMappings["CharTypeAsString"].ToString() ;
+				char typ = charType.StartsWith("Vowel") ? 'v' : (charType.EndsWith("Consonant") ? 'a' : 'o') ;
+				kmapRegularMappings += 
+					KMapUtils.makeMapping(rMappings["TransChars"].ToString(), rMappings["FontChars"].ToString(), typ) ;
+			}
+			kmapRegularMappings += KMapUtils.makeKeyword("end", null);
 			return kmapRegularMappings ;
 		}
 
