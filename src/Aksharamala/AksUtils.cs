@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace Aksharamala
 {
@@ -11,7 +12,7 @@ namespace Aksharamala
 		/// CharSet.Unicode sends every string parameter as UTF-16.
 		/// </summary>
 		[DllImport("akssutil.dll", CharSet = CharSet.Unicode)]
-		public static extern bool AksTranslitExW(string strKMap, string strIn, string strOut);
+		public static extern bool AksTranslitExW(string strKMap, string strIn, StringBuilder strOut);
 
 		/// <summary>
 		/// This declaration sets no CharSet, so szFontName is sent as an ANSI string. AksCreateFont
@@ -36,15 +37,15 @@ namespace Aksharamala
 		/// nSize travels with sz, so any size limit is enforced by the native side.
 		/// </summary>
 		[DllImport("akssutil.dll", CharSet = CharSet.Unicode)]
-		public static extern IntPtr AksGetKMapNameW(uint uiKMapID, string sz, int nSize);
+		public static extern IntPtr AksGetKMapNameW(uint uiKMapID, StringBuilder sz, int nSize);
 
 		[DllImport("akssutil.dll", CharSet = CharSet.Unicode)]
-		public static extern bool AksGetKMapStringIDW(uint uiKMapID, string szID, int nSize);
+		public static extern bool AksGetKMapStringIDW(uint uiKMapID, StringBuilder szID, int nSize);
 				
 		[DllImport("akssutil.dll")]
 		public static extern bool AksIsActivatedLicense();
 
 		[DllImport("akssutil.dll", CharSet = CharSet.Unicode)]
-		public static extern int AksGetAlternatesW(string szKMapID, string sz, string szAlternates, int nSize);
+		public static extern int AksGetAlternatesW(string szKMapID, string sz, StringBuilder szAlternates, int nSize);
 	}
 }

@@ -226,17 +226,19 @@ namespace Keymap
 				imageListIcons.Draw(e.Graphics, e.Bounds.X + 1, e.Bounds.Y + 4, e.Index);
 
 				ComboBox combo = (ComboBox) sender;
-				e.Graphics.DrawString(" => " + combo.Items[e.Index].ToString(), this.Font, 
-					new SolidBrush(e.ForeColor), e.Bounds.X + imageListIcons.ImageSize.Width, e.Bounds.Y + 4);
+				using (SolidBrush brush = new SolidBrush(e.ForeColor))
+				{
+					e.Graphics.DrawString(" => " + combo.Items[e.Index].ToString(), this.Font, 
+						brush, e.Bounds.X + imageListIcons.ImageSize.Width, e.Bounds.Y + 4);
+				}
 			}
 		}
 
 		public void exportOptions(out int iconEn, out int iconDi, out byte exportType)
 		{
-			// A selection is required in both combos. An empty SelectedItem cannot unbox to int
-			// and throws.
-			iconEn = (int) comboIconEn.SelectedItem;
-			iconDi = (int) comboIconDi.SelectedItem;
+			// A combo with no icon chosen gives 0.
+			iconEn = Convert.ToInt32(comboIconEn.SelectedItem);
+			iconDi = Convert.ToInt32(comboIconDi.SelectedItem);
 			// Regular maps to 0 and reverse maps to 1.
 			exportType = (byte) (radioRegular.Checked == true ? 0 : 1);
 		}

@@ -242,9 +242,9 @@ namespace Keymap
 		{
 			if (helperKMap.Length != 0)
 			{
-				string str = new string('\0', 255);
+				System.Text.StringBuilder str = new System.Text.StringBuilder(255);
 				Aksharamala.AksUtils.AksTranslitExW(helperKMap, textTrans.Text, str);
-				lblHelperTrans.Text = str.TrimEnd('\0') ;
+				lblHelperTrans.Text = str.ToString() ;
 			}
 		}
 

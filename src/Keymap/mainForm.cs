@@ -292,11 +292,11 @@ namespace Keymap
 				// display; otherwise it is shown as stored.
 				if (helperKMap.Length != 0)
 				{
-					// A 255-character buffer of '\0' is passed for the native call to fill, and
-					// that same string becomes the result.
-					string str = new string('\0', 255);
+					// A 255-character buffer is passed for the native call to fill, and its text
+					// becomes the result.
+					System.Text.StringBuilder str = new System.Text.StringBuilder(255);
 					Aksharamala.AksUtils.AksTranslitExW(helperKMap, transChars, str);
-					itxChars = str ;
+					itxChars = str.ToString() ;
 				}
 				else
 				{
@@ -330,6 +330,7 @@ namespace Keymap
 			if (hBitmap != IntPtr.Zero)
 			{
 				Image img = Image.FromHbitmap(hBitmap) ;
+				SysWin32.Win32API.DeleteObject(hBitmap) ;
 				Graphics imgGraphics = Graphics.FromImage(img);
 				string itxChars = getItxChars(str) ;
 				if (itxChars != null)
@@ -456,19 +457,28 @@ namespace Keymap
 					r2.Close();
 					SysWin32.Win32API.DeleteObject(hFont) ;
 					imgGraphics.ReleaseHdc(hdc) ;
+					imgGraphics.Dispose() ;
 				}
-				oleDbConnection.Close() ;
-				oleDbConnection2.Close() ;
 			}
 			catch(System.SystemException ex)
 			{
 				MessageBox.Show(ex.Message) ;
+			}
+			finally
+			{
+				oleDbConnection.Close() ;
+				oleDbConnection2.Close() ;
 			}
 			Cursor.Current = System.Windows.Forms.Cursors.Default ;
 		}
 
 		private void listViewGlyphs_ItemActivate(object sender, System.EventArgs e)
 		{
+			// Under Mono a double-click on the list activates it even when no glyph is selected.
+			if (listViewGlyphs.SelectedItems.Count == 0)
+			{
+				return ;
+			}
 			string strGlyphs = "" ;
 			for (int i = 0; i < listViewGlyphs.SelectedItems.Count; i++)
 			{
@@ -677,6 +687,7 @@ namespace Keymap
 			{
 				MessageBox.Show("No keymap is currently open", "Error", 
 					MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				fileName = null ;
 			}
 
 			// close the file

@@ -11,17 +11,17 @@ namespace SysWin32 {
 			/// </summary>
 			public struct FIXED
 			{
-				public int fract;
-				public int Value;
+				public ushort fract;
+				public short Value;
 			}
 
 			public struct GLYPHMETRICS
 			{
-				public long gmBlackBoxX;
-				public long gmBlackBoxY;
+				public uint gmBlackBoxX;
+				public uint gmBlackBoxY;
 				public POINTAPI gmptGlyphOrigin;
-				public int gmCellIncX;
-				public int gmCellIncY;
+				public short gmCellIncX;
+				public short gmCellIncY;
 			}
 
 			public struct MAT2
@@ -34,16 +34,16 @@ namespace SysWin32 {
 
 			public struct POINTAPI
 			{
-				public long x;
-				public long y;
+				public int x;
+				public int y;
 			}
 
 			public struct RECT
 			{
-				public long left;
-				public long top;
-				public long right;
-				public long bottom;
+				public int left;
+				public int top;
+				public int right;
+				public int bottom;
 			}
 
 			public struct SIZE
@@ -116,16 +116,16 @@ namespace SysWin32 {
 			public extern static Int64 GetLastError ();
 
 			[DllImport("gdi32.dll", CharSet=CharSet.Auto ) ]
-			public extern static Int64 GetGlyphOutline ( IntPtr hdc,		// handle to DC
+			public extern static UInt32 GetGlyphOutline ( IntPtr hdc,		// handle to DC
 				uint charToQuery,	// character to query
 				uint glyphFormat,	// see GGO_ defines
-				GLYPHMETRICS lpgm,	// send NULL if not needed
-				Int64 bufferSize,			// send 0 if not needed
+				out GLYPHMETRICS lpgm,	// receives the glyph's metrics
+				UInt32 bufferSize,			// send 0 if not needed
 				IntPtr lpBuffer,	// send NULL if not needed
 				ref MAT2 lpmat2 );	// has to be identity matrix
 
 			[DllImport("gdi32.dll", CharSet=CharSet.Auto ) ]
-			public extern static Int64 DeleteObject ( IntPtr hObject ); // handle to the graphics object being deleted
+			public extern static bool DeleteObject ( IntPtr hObject ); // handle to the graphics object being deleted
 
 			[DllImport("gdi32.dll") ]
 			public extern static Int32 SetBkMode ( IntPtr hdc, Int32 mode );
@@ -136,10 +136,10 @@ namespace SysWin32 {
 			[DllImport("gdi32.dll") ]
 			public extern static Int32 SetTextColor ( IntPtr hdc, Int32 color );
 
-			[DllImport("gdi32.dll") ]
+			[DllImport("gdi32.dll", CharSet=CharSet.Unicode ) ]
 			public extern static Int32 GetTextExtentPoint32 ( IntPtr hdc, String str, Int32 len, ref SIZE size );
 
-			[DllImport("gdi32.dll") ]
+			[DllImport("gdi32.dll", CharSet=CharSet.Unicode ) ]
 			public extern static Int32 ExtTextOut ( IntPtr hdc, Int32 x, Int32 y, Int32 options, ref RECT clip, String str, Int32 len, IntPtr spacings );
 
 			[DllImport("kernel32.dll", CharSet=CharSet.Auto ) ]
@@ -158,10 +158,10 @@ namespace SysWin32 {
 			[DllImport("user32.dll", CharSet=CharSet.Auto ) ]
 			public extern static  IntPtr LoadImage ( IntPtr instHandle, // handle to the instance that contains the image
 				String imageName, // name or identifier of image
-				Int64 imageType, // type of image
-				Int64 desiredWidth, // desired width 
-				Int64 desiredHeight, // desired height 
-				Int64 options);  // load options
+				UInt32 imageType, // type of image
+				Int32 desiredWidth, // desired width 
+				Int32 desiredHeight, // desired height 
+				UInt32 options);  // load options
 
 			public static void SetTextColor ( IntPtr hdc, Color color ) {
 				// Windows expects a COLORREF laid out as 0x00BBGGRR, so blue goes in the high byte

@@ -8,6 +8,7 @@
  * The licence check always answers "not activated".
  */
 #include <stdint.h>
+#include <stdlib.h>
 #include <string.h>
 #include <fontconfig/fontconfig.h>
 #include <ft2build.h>
@@ -31,6 +32,7 @@ extern int GdipDrawString(void *graphics, const WCHAR *str, int length, void *fo
 extern int GdipDeleteStringFormat(void *format);
 extern int GdipDeleteBrush(void *brush);
 extern int GdipDeleteGraphics(void *graphics);
+extern int GdipDisposeImage(void *image);
 
 #define UnitPixel 2
 #define PixelFormat32bppARGB 0x26200A
@@ -40,6 +42,10 @@ static FT_Library ftLibrary;
 static FT_Face selectedFace;
 static void *selectedHdc;
 static int hostModule;
+
+/* The fonts that AksSelectFont made and DeleteObject has not freed; any other object is a picture. */
+struct font { void *font; struct font *next; };
+static struct font *fonts;
 
 /* A font of that family and size for the pictures; the same family becomes the font whose glyph
    indices AksGlyphIndex gives on hdc. */
@@ -83,6 +89,12 @@ void *AksSelectFont(void *hdc, const char *fontName, int fontSize)
 	void *family, *font = NULL;
 	if (GdipCreateFontFamilyFromName(name, NULL, &family) == 0)
 		GdipCreateFont(family, (float) fontSize, 0, UnitPixel, &font);
+	if (font) {
+		struct font *f = malloc(sizeof *f);
+		f->font = font;
+		f->next = fonts;
+		fonts = f;
+	}
 	return font;
 }
 
@@ -134,9 +146,17 @@ int AksIsActivatedLicense(void)
 	return 0;
 }
 
-int64_t DeleteObject(void *hObject)
+int DeleteObject(void *hObject)
 {
-	return GdipDeleteFont(hObject) == 0;
+	struct font **f, *dead;
+	for (f = &fonts; *f; f = &(*f)->next)
+		if ((*f)->font == hObject) {
+			dead = *f;
+			*f = dead->next;
+			free(dead);
+			return GdipDeleteFont(hObject) == 0;
+		}
+	return GdipDisposeImage(hObject) == 0;
 }
 
 /* Stand-in for the host program: the first name the export dialog tries. */
@@ -150,12 +170,12 @@ int FreeLibrary(void *instHandle)
 	return instHandle == &hostModule;
 }
 
-void *LoadImage(void *instHandle, const char *imageName, int64_t imageType, int64_t desiredWidth, int64_t desiredHeight, int64_t options)
+void *LoadImage(void *instHandle, const char *imageName, unsigned int imageType, int desiredWidth, int desiredHeight, unsigned int options)
 {
 	void *bitmap = NULL, *graphics;
 	if (instHandle != &hostModule || imageType != 1 || (strcmp(imageName, "#3000") && strcmp(imageName, "#3001")))
 		return NULL;
-	if (GdipCreateBitmapFromScan0((int) desiredWidth, (int) desiredHeight, 0, PixelFormat32bppARGB, NULL, &bitmap) != 0)
+	if (GdipCreateBitmapFromScan0(desiredWidth, desiredHeight, 0, PixelFormat32bppARGB, NULL, &bitmap) != 0)
 		return NULL;
 	GdipGetImageGraphicsContext(bitmap, &graphics);
 	GdipGraphicsClear(graphics, 0xFFFFFFFF);

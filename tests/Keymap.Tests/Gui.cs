@@ -17,7 +17,7 @@ namespace Keymap.Tests
 		/// <summary>
 		/// Runs act on the first shown form that matches, once.
 		/// </summary>
-		public static void When(Func<Form, bool> match, Action<Form> act)
+		public static Timer When(Func<Form, bool> match, Action<Form> act)
 		{
 			Timer timer = new Timer { Interval = 50 };
 			timer.Tick += (sender, e) =>
@@ -30,11 +30,12 @@ namespace Keymap.Tests
 				}
 			};
 			timer.Start();
+			return timer;
 		}
 
-		public static void When<T>(Action<T> act) where T : Form
+		public static Timer When<T>(Action<T> act) where T : Form
 		{
-			When(f => f is T, f => act((T) f));
+			return When(f => f is T, f => act((T) f));
 		}
 
 		public static T Get<T>(object o, string field)

@@ -207,13 +207,23 @@ namespace Keymap.Tests
 		}
 
 		[Fact]
-		public void MappingOk_WithAnEmptyTransliteration_IsRefusedAndStoresNothing()
+		public void Mapping_OfNoGlyphOrWithAnEmptyTransliteration_IsRefusedAndStoresNothing()
 		{
 			New("Latin", 0x41, 0x5A);
 			bool refused = false;
 			Activate(new[] { 0 }, dlg => refused = Refused(dlg));
 			Assert.True(refused);
 			Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM Mappings"));
+
+			// A double-click beside the glyphs activates the list with none selected.
+			bool opened = false;
+			ListView list = Gui.Get<ListView>(main, "listViewGlyphs");
+			list.SelectedItems.Clear();
+			using (Gui.When<MappingsForm>(dlg => { opened = true; Gui.Click(dlg, "btnCancel"); }))
+			{
+				Gui.Call(main, "listViewGlyphs_ItemActivate", list, EventArgs.Empty);
+			}
+			Assert.False(opened);
 		}
 
 		/// <summary>
@@ -250,6 +260,20 @@ namespace Keymap.Tests
 			});
 			Assert.Equal(file, Gui.Call(main, "kmapSave", iconEn, iconDi, exportType));
 			return File.ReadAllText(file);
+		}
+
+		[Fact]
+		public void ExportOptions_WithNoIconChosen_GiveIconZero()
+		{
+			int iconEn, iconDi;
+			byte exportType;
+			using (ExportForm export = new ExportForm())
+			{
+				Gui.When<ExportForm>(dlg => Gui.Click(dlg, "btnSave"));
+				Assert.Equal(DialogResult.Yes, export.ShowDialog());
+				export.exportOptions(out iconEn, out iconDi, out exportType);
+			}
+			Assert.Equal(new[] { 0, 0 }, new[] { iconEn, iconDi });
 		}
 
 		static readonly object[][] everyType =
