@@ -67,9 +67,10 @@ namespace Keymap.Tests
 		}
 
 		/// <summary>
-		/// Selects the glyphs and activates them; fill handles the mappings dialog.
+		/// Selects the glyphs and activates them; fill handles the mappings dialog. The timer that
+		/// waits for the dialog is returned, to be stopped when none may come.
 		/// </summary>
-		void Activate(int[] items, Action<MappingsForm> fill)
+		Timer Activate(int[] items, Action<MappingsForm> fill)
 		{
 			ListView list = Gui.Get<ListView>(main, "listViewGlyphs");
 			list.SelectedItems.Clear();
@@ -77,8 +78,9 @@ namespace Keymap.Tests
 			{
 				list.Items[i].Selected = true;
 			}
-			Gui.When(fill);
+			Timer timer = Gui.When(fill);
 			Gui.Call(main, "listViewGlyphs_ItemActivate", list, EventArgs.Empty);
+			return timer;
 		}
 
 		void Map(int[] items, string transChars, string charType)
@@ -217,12 +219,7 @@ namespace Keymap.Tests
 
 			// A double-click beside the glyphs activates the list with none selected.
 			bool opened = false;
-			ListView list = Gui.Get<ListView>(main, "listViewGlyphs");
-			list.SelectedItems.Clear();
-			using (Gui.When<MappingsForm>(dlg => { opened = true; Gui.Click(dlg, "btnCancel"); }))
-			{
-				Gui.Call(main, "listViewGlyphs_ItemActivate", list, EventArgs.Empty);
-			}
+			Activate(new int[0], dlg => { opened = true; Gui.Click(dlg, "btnCancel"); }).Dispose();
 			Assert.False(opened);
 		}
 
