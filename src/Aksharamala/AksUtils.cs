@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Runtime.InteropServices;
 using System.Text;
 

@@ -452,7 +452,7 @@ namespace Keymap
 						string ch = r2["FontChars"].ToString() ;
 						// Multi-character mappings from the database are added after the single
 						// code points, with an empty code label.
-						addGlyph(hdc, hFont, "" + ch, "", ref i) ;
+						addGlyph(hdc, hFont, ch, "", ref i) ;
 					}	
 					r2.Close();
 					SysWin32.Win32API.DeleteObject(hFont) ;
@@ -494,7 +494,7 @@ namespace Keymap
 		{
 			// Splits on '\n' only, so any '\r' stays at the end of each line. The first line
 			// becomes the title and the rest become history entries.
-			string[] arrComment = strComment.Split("\r\n".ToCharArray()[1]) ;
+			string[] arrComment = strComment.Split('\n') ;
 			// Split always returns at least one element, so an empty comment still produces the
 			// title block.
 			if (arrComment.Length == 0)
@@ -564,7 +564,7 @@ namespace Keymap
 			{
 				// Rows are sorted into sections by their CharType name. Types not listed here are
 				// dropped.
-				switch (string.Intern(rMappings["CharTypeAsString"].ToString()))
+				switch (rMappings["CharTypeAsString"].ToString())
 				{
 					case "Vowel Sign":
 						strVowelSigns += KMapUtils.makeMapping(rMappings, 'v') ;
@@ -595,26 +595,24 @@ namespace Keymap
 						break ;
 				}
 			}
-			string kmapReverslitMappings =  
-				KMapUtils.makeKeyword("others", null) + 
+			return KMapUtils.makeKeyword("others", null) + 
 				strVowelSigns + strVowels + strConsonants +	strOtherSigns + 
 				KMapUtils.makeKeyword("end", null);
-			return kmapReverslitMappings ;
 		}
 
 		private string kmapRegularMappings(System.Data.OleDb.OleDbDataReader rMappings)
 		{
-			string kmapRegularMappings = KMapUtils.makeKeyword("others", null);
+			string strMappings = KMapUtils.makeKeyword("others", null);
 			while (rMappings.Read())
 			{
 				// The transliteration gives the font characters, typed by the row's CharType name.
 				string charType = rMappings["CharTypeAsString"].ToString() ;
 				char typ = charType.StartsWith("Vowel") ? 'v' : (charType.EndsWith("Consonant") ? 'a' : 'o') ;
-				kmapRegularMappings += 
+				strMappings += 
 					KMapUtils.makeMapping(rMappings["TransChars"].ToString(), rMappings["FontChars"].ToString(), typ) ;
 			}
-			kmapRegularMappings += KMapUtils.makeKeyword("end", null);
-			return kmapRegularMappings ;
+			strMappings += KMapUtils.makeKeyword("end", null);
+			return strMappings ;
 		}
 
 		private string kmapSave(int iconEn, int iconDi, byte exportType)
