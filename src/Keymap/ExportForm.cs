@@ -197,7 +197,7 @@ namespace Keymap
 			for ( int i = iconsBegin; i < iconsEnd; i++ )
 			{
 				// Get icon from aksharamala.exe resource
-				IntPtr hIcon = SysWin32.Win32API.LoadImage(hModule, "#" + i.ToString(), 1, 
+				IntPtr hIcon = SysWin32.Win32API.LoadImage(hModule, "#" + i.ToString(), SysWin32.Win32API.IMAGE_ICON, 
 					16, 16, 0);
 
 				// An image and its combo item are added only together. This keeps each image-list
@@ -239,8 +239,7 @@ namespace Keymap
 			// A combo with no icon chosen gives 0.
 			iconEn = Convert.ToInt32(comboIconEn.SelectedItem);
 			iconDi = Convert.ToInt32(comboIconDi.SelectedItem);
-			// Regular maps to 0 and reverse maps to 1.
-			exportType = (byte) (radioRegular.Checked == true ? 0 : 1);
+			exportType = (byte) (radioRegular.Checked == true ? KMapTypes.Regular : KMapTypes.Reversliteraton);
 		}
 	}
 }

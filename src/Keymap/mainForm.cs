@@ -522,9 +522,9 @@ namespace Keymap
 			string strVirama = "" ;
 			string strEncoding = "" ;
 			string strScheme = "" ;
-			// exportType 1 is reverse transliteration, which prefixes "r" to the id and fills in
-			// the virama, scheme and encoding keywords. Type 0 only changes the name.
-			if (exportType == 1)
+			// A Reversliteraton export prefixes "r" to the id and fills in the virama, scheme and
+			// encoding keywords. A Regular one only changes the name.
+			if ((KMapTypes) exportType == KMapTypes.Reversliteraton)
 			{
 				strId = "r" + strId ;
 				strName += " Reversliteration (Beta!)" ;
@@ -532,7 +532,7 @@ namespace Keymap
 				strScheme= rKMap["FontName"].ToString();
 				strEncoding = "ITRANS" ;
 			}
-			else if (exportType == 0)
+			else if ((KMapTypes) exportType == KMapTypes.Regular)
 			{
 				strName += " Transliteration (Beta!)" ;
 			}
@@ -639,7 +639,7 @@ namespace Keymap
 
 			// get vowel sign a: this is the font character against "a" in current kmap
 			string vowelSignA = null;
-			if (exportType == 1)
+			if ((KMapTypes) exportType == KMapTypes.Reversliteraton)
 			{
 				// Called before the connections are opened below, since getFontChars opens and
 				// closes oleDbConnection2 itself.
